@@ -1,5 +1,6 @@
 using System;
 
+using TORTAVIA.NetView.Module;
 using TORTAVIA.NetView.Module.Entity;
 using TORTAVIA.NetView.Utility;
 

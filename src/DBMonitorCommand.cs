@@ -4,6 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using ICSharpCode.Core;
 using BinaryComponents.SuperList;
+using ListControl = BinaryComponents.SuperList.ListControl;
 using ICSharpCode.SharpDevelop.Gui;
 using TORTAVIA.NetView.Utility;
 
