@@ -30,21 +30,15 @@ namespace TORTAVIA.NetView.Module
 
         public static IDNameCollection<FaultType> GetFaultTypes(Type deviceType)
         {
-            IDNameCollection<FaultType> types;
-            if (!faultTypes.TryGetValue(deviceType.Name, out types))
-            {
-                types = new IDNameCollection<FaultType>();
-                faultTypes[deviceType.Name] = types;
-            }
-            return types;
+            return GetFaultTypes(deviceType.Name);
         }
 
-        internal static void Register(string deviceTypeName, FaultType type)
+        internal static IDNameCollection<FaultType> GetFaultTypes(string deviceTypeName)
         {
             IDNameCollection<FaultType> types;
             if (!faultTypes.TryGetValue(deviceTypeName, out types))
                 faultTypes[deviceTypeName] = types = new IDNameCollection<FaultType>();
-            types.Add(type);
+            return types;
         }
     }
 
@@ -120,7 +114,7 @@ namespace TORTAVIA.NetView.Module
             XmlDocument doc = new XmlDocument();
             doc.Load(file);
             foreach (XmlElement e in doc.DocumentElement.SelectNodes("FaultTypes/FaultType"))
-                Alarm.Register(((XmlElement)e.ParentNode).GetAttribute("device"), new FaultType(e.GetAttribute("id"), e.GetAttribute("name")));
+                Alarm.GetFaultTypes(((XmlElement)e.ParentNode).GetAttribute("device")).Add(new FaultType(e.GetAttribute("id"), e.GetAttribute("name")));
             RootOffice = (Office)Read((XmlElement)doc.DocumentElement.SelectSingleNode("Office"), null, null);
         }
 

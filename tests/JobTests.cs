@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using ICSharpCode.Core;
 using ICSharpCode.SharpDevelop.Gui;
 using ServerAlarmLinkageAddin;
-using TORTAVIA.NetView.Controls;
 using TORTAVIA.NetView.Module;
 using TORTAVIA.NetView.Module.Entity;
 using Xunit;
@@ -15,20 +14,6 @@ public class JobTests
     static string[][] Cells(ServerAlarmLinkageView view)
     {
         return Ui.Rows(view).Select(r => r.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
-    }
-
-    static void SetCell(Form form, string deviceId, int column, string text)
-    {
-        TreeListViewEx tree = Ui.Find<TreeListViewEx>(form);
-        TreeListViewHelper.GetNodeByTag(tree, ModuleManager.Instance.GetItem(deviceId)).SubItems[column].Text = text;
-    }
-
-    static void OpenFaultTypeMenu(ServerAlarmLinkageView view, int index)
-    {
-        ToolStripDropDownItem add = (ToolStripDropDownItem)Ui.ToolItem(view, "AddLinkage");
-        add.ShowDropDown();
-        add.DropDownItems[index].PerformClick();
-        add.HideDropDown();
     }
 
     [Fact]
@@ -107,13 +92,13 @@ public class JobTests
             Ui.OnDialog(form =>
             {
                 Assert.Equal("视频丢失", ((AddLinkageForm)form).AlarmType.Name);
-                SetCell(form, "11", 1, "1 大门");
-                SetCell(form, "11", 3, "√");
-                SetCell(form, "15", 2, "打开");
-                SetCell(form, "16", 1, "关闭");
+                Ui.SetCell(form, "11", 1, "1 大门");
+                Ui.SetCell(form, "11", 3, "√");
+                Ui.SetCell(form, "15", 2, "打开");
+                Ui.SetCell(form, "16", 1, "关闭");
                 form.AcceptButton.PerformClick();
             });
-            OpenFaultTypeMenu(view, 0);
+            Ui.OpenFaultTypeMenu(view, 0);
 
             // Arise and record count in one sequence, cleared in another.
             Assert.Equal(new[] { "1/11/1/1/1", "2/15/2/1/1", "2/16/1/3/0", "3/11/0/2/" }, Ui.Stored("12"));

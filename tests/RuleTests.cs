@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows.Forms;
 using BinaryComponents.SuperList;
 using ServerAlarmLinkageAddin;
-using TORTAVIA.NetView.Controls;
 using TORTAVIA.NetView.Module;
 using TORTAVIA.NetView.Module.Entity;
 using Xunit;
@@ -64,17 +63,13 @@ public class RuleTests
             string error = null;
             Ui.OnDialog(form =>
             {
-                TreeListViewEx tree = Ui.Find<TreeListViewEx>(form);
-                TreeListViewHelper.GetNodeByTag(tree, ModuleManager.Instance.GetItem("11")).SubItems[1].Text = "1 大门";
-                TreeListViewHelper.GetNodeByTag(tree, ModuleManager.Instance.GetItem("15")).SubItems[1].Text = "?";
+                Ui.SetCell(form, "11", 1, "1 大门");
+                Ui.SetCell(form, "15", 1, "?");
                 Ui.OnDialog(box => { error = string.Join(" ", Ui.AllControls(box).Select(c => c.Text)); box.DialogResult = DialogResult.OK; });
                 form.AcceptButton.PerformClick();
                 form.CancelButton.PerformClick();
             });
-            ToolStripDropDownItem add = (ToolStripDropDownItem)Ui.ToolItem(view, "AddLinkage");
-            add.ShowDropDown();
-            add.DropDownItems[0].PerformClick();
-            add.HideDropDown();
+            Ui.OpenFaultTypeMenu(view, 0);
 
             Assert.NotNull(error);
             Assert.Empty(Ui.Stored("20"));

@@ -10,6 +10,7 @@ using ListControl = BinaryComponents.SuperList.ListControl;
 using ICSharpCode.SharpDevelop.Gui;
 using NetViewHost;
 using ServerAlarmLinkageAddin;
+using TORTAVIA.NetView.Controls;
 using TORTAVIA.NetView.Module;
 using TORTAVIA.NetView.Module.Entity;
 using TORTAVIA.NetView.Proxy;
@@ -148,6 +149,21 @@ static class Ui
         menu.Show(List(view), 0, 0);
         menu.Close();
         return menu.Items[name];
+    }
+
+    /// <summary>Opens the toolbar's fault-type submenu and picks one, as the user does.</summary>
+    public static void OpenFaultTypeMenu(ServerAlarmLinkageView view, int index)
+    {
+        ToolStripDropDownItem add = (ToolStripDropDownItem)ToolItem(view, "AddLinkage");
+        add.ShowDropDown();
+        add.DropDownItems[index].PerformClick();
+        add.HideDropDown();
+    }
+
+    /// <summary>Writes a cell of the add-linkage dialog, as its in-cell editor does.</summary>
+    public static void SetCell(Form form, string deviceId, int column, string text)
+    {
+        TreeListViewHelper.GetNodeByTag(Find<TreeListViewEx>(form), ModuleManager.Instance.GetItem(deviceId)).SubItems[column].Text = text;
     }
 
     /// <summary>Selects the device's node in the view's device tree, as a click does.</summary>
