@@ -48,7 +48,7 @@ namespace ServerAlarmLinkageAddin
 
         public override string Name
         {
-            get { return ResourceService.GetString("ServerAlarmLinkageAddin.PresetPositionLinkage"); }
+            get { return ServerAlarmLinkageService.Registers[ID].Name; }
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace ServerAlarmLinkageAddin
 
         public override string Name
         {
-            get { return ResourceService.GetString("ServerAlarmLinkageAddin.DOLinkage"); }
+            get { return ServerAlarmLinkageService.Registers[ID].Name; }
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace ServerAlarmLinkageAddin
 
         public override string Name
         {
-            get { return ResourceService.GetString("ServerAlarmLinkageAddin.RecordLinkage"); }
+            get { return ServerAlarmLinkageService.Registers[ID].Name; }
         }
 
         public override string GetLinkageString()
