@@ -42,6 +42,7 @@ namespace ServerAlarmLinkageAddin
             {
                 this.components.Dispose();
             }
+            ResourceService.LanguageChanged -= new EventHandler(ResourceService_LanguageChanged);
             base.Dispose(disposing);
         }
 
@@ -178,8 +179,7 @@ namespace ServerAlarmLinkageAddin
             InitText();
             m_AlarmDevice = alarmDevice;
             m_AlarmType = alarmType;
-            // The handler is never removed here, so the form stays referenced by ResourceService
-            // after it closes.
+            // Removed again in Dispose, so a closed form is not kept by ResourceService.
             ResourceService.LanguageChanged += new EventHandler(ResourceService_LanguageChanged);
         }
 

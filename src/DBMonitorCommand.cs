@@ -174,6 +174,7 @@ namespace ServerAlarmLinkageAddin
                     // it is shown.
                     form.AlarmDevice = view.LinkageView.AlarmDevice;
                     form.ShowDialog();
+                    form.Dispose();
                 }
             }
             catch (Exception e)

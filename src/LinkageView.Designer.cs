@@ -17,6 +17,9 @@ namespace ServerAlarmLinkageAddin
             {
                 components.Dispose();
             }
+            ICSharpCode.Core.ResourceService.LanguageChanged -= new System.EventHandler(ResourceService_LanguageChanged);
+            if (PropertyBag != null)
+                PropertyBag.Updated -= new System.EventHandler<System.EventArgs>(UpdateView);
             base.Dispose(disposing);
         }
 

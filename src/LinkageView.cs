@@ -185,13 +185,14 @@ namespace ServerAlarmLinkageAddin
                 // renumbering.
                 this.PropertyBag.AlarmLinkages.BeginEdit();
                 // Each selected row can be a group row carrying several items. Every AlarmLinkage
-                // under it is deleted, so deleting a group header removes the whole group.
+                // under it is deleted, so deleting a group header removes the whole group. An entry
+                // already deleted under another selected row is skipped.
                 foreach (BinaryComponents.SuperList.RowIdentifier ri in this.listControl1.SelectedItems)
                 {
                     foreach (object o in ri.Items)
                     {
                         AlarmLinkage al = o as AlarmLinkage;
-                        if (al != null)
+                        if (al != null && al.ActiveState != ItemState.Deleted && al.ActiveState != ItemState.Detached)
                         {
                             this.PropertyBag.DeleteAlarmLinkage(al);
                             UpdateSteps(al);
@@ -298,14 +299,14 @@ namespace ServerAlarmLinkageAddin
         #region IDisposable Members
 
         /// <summary>
-        /// The list is disposed first and its layout saved afterwards. Because of the `new`
-        /// modifier, this only runs when called through a LinkageView or IDisposable reference, not
-        /// through a Control or Component reference.
+        /// The layout is saved first, while the list still exists, and the list is disposed
+        /// afterwards. Because of the `new` modifier, this only runs when called through a
+        /// LinkageView or IDisposable reference, not through a Control or Component reference.
         /// </summary>
         new public void Dispose()
         {
-            base.Dispose();
             SaveView();
+            base.Dispose();
         }
 
         #endregion
@@ -342,6 +343,7 @@ namespace ServerAlarmLinkageAddin
                         {
                             AddLinkageForm linkageForm = new AddLinkageForm(m_AlarmDevice, type);
                             linkageForm.ShowDialog();
+                            linkageForm.Dispose();
                         }
                         catch (Exception ex)
                         {
@@ -356,8 +358,8 @@ namespace ServerAlarmLinkageAddin
         public void EditALinkage(AlarmLinkage al)
         {
             // The edit is begun before the dialog opens. It is ended only when the user confirms
-            // and the save succeeds, and cancelled if anything throws. A dialog closed without OK
-            // leaves the edit open.
+            // and the save succeeds, and cancelled when the dialog is closed without OK or anything
+            // throws.
             al.BeginEdit();
             try
             {
@@ -378,10 +380,19 @@ namespace ServerAlarmLinkageAddin
                     PropertyBag.Updated += new EventHandler<EventArgs>(UpdateView);
                     al.EndEdit();
                 }
+                else
+                {
+                    al.CancelEdit();
+                }
+                form.Dispose();
             }
             catch (Exception ep)
             {
                 al.CancelEdit();
+                // Attached again in case the save threw while it was detached; removing first keeps
+                // it from being attached twice.
+                PropertyBag.Updated -= new EventHandler<EventArgs>(UpdateView);
+                PropertyBag.Updated += new EventHandler<EventArgs>(UpdateView);
                 LoggingService.Error(ep.Message);
                 MessageService.ShowError(ep.Message);
             }

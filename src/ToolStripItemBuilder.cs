@@ -28,6 +28,7 @@ namespace ServerAlarmLinkageAddin
                     // the last submenu build saw, not necessarily the one selected now.
                     AddLinkageForm frm = new AddLinkageForm(m_alarmDevice,ft);
                     frm.ShowDialog();
+                    frm.Dispose();
                     
                 }
                 

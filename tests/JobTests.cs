@@ -138,7 +138,8 @@ public class JobTests
     {
         Ui.Run(() =>
         {
-            Ui.Store(Ui.Record("14", "201", 1, "2", "15", 1, "1"), Ui.Record("14", "201", 1, "2", "16", 2, "1"), Ui.Record("14", "201", 1, "2", "33", 3, "0"));
+            Ui.Store(Ui.Record("14", "201", 1, "2", "15", 1, "1"), Ui.Record("14", "201", 1, "2", "16", 2, "1"), Ui.Record("14", "201", 1, "2", "33", 3, "0"),
+                Ui.Record("14", "201", 1, "1", "11", 4, "1"));
             ServerAlarmLinkageView view = Ui.OpenView();
             Ui.Select(view, "14");
             Ui.SelectRows(view, Array.FindIndex(Cells(view), r => r[3] == "警铃"));
@@ -146,8 +147,17 @@ public class JobTests
             Ui.OnDialog(box => box.DialogResult = DialogResult.Yes);
             Ui.MenuItem(view, "Delete").PerformClick();
 
-            Assert.Equal(new[] { "2/15/1/1/1", "2/33/1/2/0" }, Ui.Stored("14"));
-            Assert.Equal(new[] { "1", "2" }, Cells(view).Select(r => r[7]).OrderBy(s => s));
+            Assert.Equal(new[] { "1/11/1/3/1", "2/15/1/1/1", "2/33/1/2/0" }, Ui.Stored("14"));
+            Assert.Equal(new[] { "1", "2", "3" }, Cells(view).Select(r => r[7]).OrderBy(s => s));
+
+            // A group header and a row under it, both selected: each rule is deleted once.
+            Ui.MenuItem(view, "GroupByLinkageType").PerformClick();
+            int header = Array.FindIndex(Ui.Rows(view), r => ((BinaryComponents.SuperList.RowIdentifier)r.Tag).Items.Length == 2);
+            Ui.SelectRows(view, header, header + 1);
+            Ui.OnDialog(box => box.DialogResult = DialogResult.Yes);
+            Ui.MenuItem(view, "Delete").PerformClick();
+            Assert.Equal(new[] { "1/11/1/1/1" }, Ui.Stored("14"));
+            view.LinkageView.NoGroup();
         });
     }
 
