@@ -84,12 +84,12 @@ namespace ServerAlarmLinkageAddin
             ProtocolBuilder builder = new ProtocolBuilder("51441");
             ProtocolNode node = builder.CreateNode("COMMON_ALARM_LINKAGE_DEL");
 
-            foreach (AlarmLinkage monitor in m_AlarmLinkages)
+            foreach (AlarmLinkage al in m_AlarmLinkages)
             {
-                if (monitor != null && monitor.ActiveState == ItemState.Deleted)
+                if (al != null && al.ActiveState == ItemState.Deleted)
                 {
                     ProtocolNode child = node.CreateNode("ALARM_LINKAGE_RECORD");
-                    child.InsertString(monitor.GetDeleteXml());
+                    child.InsertString(al.GetDeleteXml());
                     count++;
                 }
             }
