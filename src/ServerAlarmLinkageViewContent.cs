@@ -27,7 +27,7 @@ namespace ServerAlarmLinkageAddin
             get { return ServerAlarmLinkageViewContent.m_Instance; }
         }
 
-        private ServerAlarmLinkageView cmc = new ServerAlarmLinkageView();
+        private ServerAlarmLinkageView m_AlarmLinkageView = new ServerAlarmLinkageView();
 
         public ServerAlarmLinkageViewContent()
         {
@@ -36,7 +36,7 @@ namespace ServerAlarmLinkageAddin
             // UI language.
             TitleName = ResourceService.GetString("TORTAVIA.NetView.AddIns.ServerAlarmLinkageAddin.LinkageText");
 
-            cmc.Dock = DockStyle.Fill;
+            m_AlarmLinkageView.Dock = DockStyle.Fill;
             // Set at the end of construction so other code can reach the view content and its
             // control.
             m_Instance = this;
@@ -52,7 +52,7 @@ namespace ServerAlarmLinkageAddin
         
         public override Control Control
         {
-            get { return cmc; }
+            get { return m_AlarmLinkageView; }
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace ServerAlarmLinkageAddin
             // Unsubscribing matters because the resource service holds a reference to this object
             // through the handler.
             ResourceService.LanguageChanged -= new EventHandler(ResourceService_LanguageChanged);
-            (this.Control as ServerAlarmLinkageView).Dispose();
+            m_AlarmLinkageView.Dispose();
         }
     }
 
