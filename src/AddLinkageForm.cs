@@ -32,7 +32,7 @@ namespace ServerAlarmLinkageAddin
         /// Last mouse position over the tree, kept by MouseMove because the Click event carries no
         /// coordinates; treeListView_Click uses it to find which cell was hit.
         /// </summary>
-        private Point Point;
+        private Point m_MouseLocation;
         private Panel panel1;
         private TORTAVIA.NetView.Controls.TreeListViewEx treeListView;
 
@@ -308,7 +308,7 @@ namespace ServerAlarmLinkageAddin
         /// </summary>
         private void treeListView_MouseMove(object sender, MouseEventArgs e)
         {
-            Point = e.Location;
+            m_MouseLocation = e.Location;
         }
 
         private void treeListView_Click(object sender, EventArgs e)
@@ -319,7 +319,7 @@ namespace ServerAlarmLinkageAddin
                 // Only camera rows toggle the record cell; output rows have nothing to record.
                 if (item.Tag is CameraDevice)
                 {
-                    ListViewItem.ListViewSubItem subItem = item.GetSubItemAt(Point.X, Point.Y);
+                    ListViewItem.ListViewSubItem subItem = item.GetSubItemAt(m_MouseLocation.X, m_MouseLocation.Y);
                     if (item.SubItems[3] == subItem)
                     {
                         if (subItem.Text == "√")
