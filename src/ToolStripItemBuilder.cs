@@ -43,22 +43,19 @@ namespace ServerAlarmLinkageAddin
 
         public ToolStripItem[] BuildSubmenu(ICSharpCode.Core.Codon codon, object owner)
         {
-            ToolStripItem[] toolstripitems = null;
-
             List<ToolStripItem> lst = new List<ToolStripItem>();
 
 
             ServerAlarmLinkageView control = ServerAlarmLinkageViewContent.Instance.Control as ServerAlarmLinkageView;
-            LinkageView view = control.LinkageView;
             // Captured here so the click handler, which gets only the menu item, knows which
             // device the reaction is for.
-            m_alarmDevice = view.AlarmDevice;
+            m_alarmDevice = control.LinkageView.AlarmDevice;
 
 
             // With no device selected the submenu is built empty rather than failing.
             if (m_alarmDevice != null)
             {
-                IDNameCollection<FaultType> faultTypes = Alarm.GetFaultTypes(m_alarmDevice.GetType()) as IDNameCollection<FaultType>;
+                IDNameCollection<FaultType> faultTypes = Alarm.GetFaultTypes(m_alarmDevice.GetType());
                 foreach (FaultType ft in faultTypes)
                 {
                     ToolStripMenuItem tsm = new ToolStripMenuItem();
@@ -81,10 +78,7 @@ namespace ServerAlarmLinkageAddin
                 }
             }
 
-            toolstripitems = lst.ToArray() as ToolStripItem[];
-
-
-            return toolstripitems;
+            return lst.ToArray();
         }
 
 
