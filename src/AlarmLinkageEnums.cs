@@ -1,7 +1,7 @@
 namespace ServerAlarmLinkageAddin
 {
     /// <summary>
-    /// Tracks a reaction against its stored copy, in the same manner as a data row's state.
+    /// Tracks a linkage against its stored copy, in the same manner as a data row's state.
     /// </summary>
     public enum ItemState
     {

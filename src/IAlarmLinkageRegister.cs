@@ -7,7 +7,7 @@ namespace ServerAlarmLinkageAddin
     public interface IAlarmLinkageRegister : IIDName
     {
         /// <summary>
-        /// Builds a reaction from a stored row; the row columns are defined by each implementation.
+        /// Builds a linkage from a stored row; the row columns are defined by each implementation.
         /// </summary>
         AlarmLinkage CreateAlarmLinkageFromDataRow(DataRow dr);
 

@@ -9,8 +9,8 @@ using TORTAVIA.NetView.Module.Entity;
 namespace ServerAlarmLinkageAddin
 {
 	/// <summary>
-	/// Builds the fault-type submenu for the device currently selected in the alarm-reaction view;
-	/// each item opens the add-reaction dialog for that device and fault type.
+	/// Builds the fault-type submenu for the device currently selected in the alarm linkage view;
+	/// each item opens the add-linkage dialog for that device and fault type.
 	/// </summary>
 	public class ToolStripItemBuilder : ISubmenuBuilder
 	{
@@ -48,7 +48,7 @@ namespace ServerAlarmLinkageAddin
 
             ServerAlarmLinkageView control = ServerAlarmLinkageViewContent.Instance.Control as ServerAlarmLinkageView;
             // Captured here so the click handler, which gets only the menu item, knows which
-            // device the reaction is for.
+            // device the linkage is for.
             m_alarmDevice = control.LinkageView.AlarmDevice;
 
 
