@@ -125,7 +125,7 @@ namespace ServerAlarmLinkageAddin
                 if (e.Item is AnnunciatorReceiver)
                 {
                     AnnunciatorReceiver receiver = e.Item as AnnunciatorReceiver;
-                    TreeNode officeNode = TreeViewHelper.GetNodeByTag(treeView, ((SubItem)receiver).ParentOffice);
+                    TreeNode officeNode = TreeViewHelper.GetNodeByTag(treeView, receiver.ParentOffice);
                     AddItemToTreeView(treeView,receiver, officeNode);
                     return;
                 }
@@ -164,7 +164,7 @@ namespace ServerAlarmLinkageAddin
         {
             if (ParentTreeNode != null)
             {
-                TreeNode child = ParentTreeNode.Nodes.Add(((BaseItem)d).Name);
+                TreeNode child = ParentTreeNode.Nodes.Add(d.Name);
                 child.Tag = d;
                 child.ImageIndex = ImageListHelper.GetImageIndex16X16(d.GetType());
                 child.Expand();

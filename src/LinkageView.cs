@@ -330,13 +330,12 @@ namespace ServerAlarmLinkageAddin
                 // under the alarm-type column instead opens the add dialog for that alarm type.
                 if (rowId.ColumnGroup == null)
                 {
-                    AlarmLinkage al = (AlarmLinkage)listControl1.SelectedItems[0].Items[0];
+                    AlarmLinkage al = (AlarmLinkage)rowId.Items[0];
                     EditALinkage(al);
                 }
                 else if (rowId.ColumnGroup == listControl1.Columns[0])
                 {
-                    object item = rowId.Items[0];
-                    FaultType type = (item as AlarmLinkage).AlarmType;
+                    FaultType type = (rowId.Items[0] as AlarmLinkage).AlarmType;
                     if (type != null)
                     {
                         try

@@ -208,7 +208,7 @@ namespace ServerAlarmLinkageAddin
                    {
                        // A rule row keeps its data as an object array whose first element is the
                        // AlarmLinkage; if that element is another type, null is passed on.
-                       AlarmLinkage alarmLinkage = ((object[])(listControl.SelectedItems[0].Items))[0] as AlarmLinkage;
+                       AlarmLinkage alarmLinkage = listControl.SelectedItems[0].Items[0] as AlarmLinkage;
                        view.LinkageView.EditALinkage(alarmLinkage);
                    }
 
