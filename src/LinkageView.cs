@@ -92,9 +92,7 @@ namespace ServerAlarmLinkageAddin
             listControl1.Columns.Add(OfficeColumn);
             listControl1.Columns.Add(LinkageColumn);
             listControl1.Columns.Add(StepColumn);
-            // The bound 8 equals the number of columns added above. Adding or removing a column
-            // means changing it.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < listControl1.Columns.Count; i++)
             {
                 listControl1.Columns[i].MoveBehaviour =
                     BinaryComponents.SuperList.Column.MoveToGroupBehaviour.Disallow;
