@@ -65,9 +65,7 @@ namespace ServerAlarmLinkageAddin
             try
             {
                 ListControl listControl = caller as ListControl;
-                // This checks caller rather than listControl, so a caller that is not a
-                // ListControl throws here and the catch returns false.
-                if (caller != null && listControl.SelectedItems.Count > 0 && listControl.SelectedItems[0].ColumnGroup == null)
+                if (listControl != null && listControl.SelectedItems.Count > 0 && listControl.SelectedItems[0].ColumnGroup == null)
                 {
                     return true;
                 }
