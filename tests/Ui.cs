@@ -196,11 +196,6 @@ static class Ui
         return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
     }
 
-    public static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-    }
-
     /// <summary>Stores records on the server stand-in, as another client would.</summary>
     public static void Store(params string[] records)
     {
