@@ -273,14 +273,14 @@ namespace ServerAlarmLinkageAddin
 
             //广播（监听设备）
             ICollection<AnnunciatorReceiver> receivers = office.Items.GetItems<AnnunciatorReceiver>();
-            foreach (AnnunciatorReceiver recevier in receivers)
+            foreach (AnnunciatorReceiver receiver in receivers)
             {
-                TreeNode receiverNode = officeNode.Nodes.Add(recevier.Name);
-                receiverNode.Tag = recevier;
-                receiverNode.ImageIndex = ImageListHelper.GetImageIndex16X16(recevier.GetType());
-                receiverNode.SelectedImageIndex = ImageListHelper.GetImageIndex16X16(recevier.GetType());
+                TreeNode receiverNode = officeNode.Nodes.Add(receiver.Name);
+                receiverNode.Tag = receiver;
+                receiverNode.ImageIndex = ImageListHelper.GetImageIndex16X16(receiver.GetType());
+                receiverNode.SelectedImageIndex = ImageListHelper.GetImageIndex16X16(receiver.GetType());
 
-                foreach (AnnunciatorHost host in recevier.ChildAnnunciatorHost)
+                foreach (AnnunciatorHost host in receiver.ChildAnnunciatorHost)
                 {
                     TreeNode hostNode = receiverNode.Nodes.Add(host.Name);
                     hostNode.Tag = host;

@@ -37,7 +37,7 @@ namespace ServerAlarmLinkageAddin
                     delegate(object item) { return ((AlarmLinkage)item).Step.ToString(); });
 
             ToolBarPath = "/Zxvnms/Workbench/ServerAlarmLinkage/LinkageView/ToolBars";
-            ContexMenuPath = "/Zxvnms/Workbench/ServerAlarmLinkage/LinkageView/ContextMenu";
+            ContextMenuPath = "/Zxvnms/Workbench/ServerAlarmLinkage/LinkageView/ContextMenu";
             m_Comparitor = new Comparitor();
             // Layout file inside the per-user config directory, read by LoadView and written by
             // SaveView.
@@ -131,9 +131,9 @@ namespace ServerAlarmLinkageAddin
 
         private void CreateContextMenu()
         {
-            if (AddInTree.ExistsTreeNode(ContexMenuPath))
+            if (AddInTree.ExistsTreeNode(ContextMenuPath))
             {
-                ContextMenuStrip ctxMenu = MenuService.CreateContextMenu(listControl1, ContexMenuPath);
+                ContextMenuStrip ctxMenu = MenuService.CreateContextMenu(listControl1, ContextMenuPath);
                 if (ctxMenu != null && ctxMenu.Items.Count > 0)
                 {
                     listControl1.ContextMenuStrip = ctxMenu;
@@ -311,7 +311,7 @@ namespace ServerAlarmLinkageAddin
 
         #region Private Members
         private readonly string ToolBarPath;
-        private readonly string ContexMenuPath;
+        private readonly string ContextMenuPath;
         private Device m_AlarmDevice;
         private AlarmLinkagePropertyBag PropertyBag;
         private ToolStrip[] ToolBars;
