@@ -371,10 +371,16 @@ namespace ServerAlarmLinkageAddin
                     // removes the earlier subscription, because delegate equality compares target
                     // and method.
                     PropertyBag.Updated -= new EventHandler<EventArgs>(UpdateView);
-                    PropertyBag.Save();
-                    this.listControl1.Focus();
-                    this.listControl1.FocusedItem = al;
-                    PropertyBag.Updated += new EventHandler<EventArgs>(UpdateView);
+                    try
+                    {
+                        PropertyBag.Save();
+                        this.listControl1.Focus();
+                        this.listControl1.FocusedItem = al;
+                    }
+                    finally
+                    {
+                        PropertyBag.Updated += new EventHandler<EventArgs>(UpdateView);
+                    }
                     al.EndEdit();
                 }
                 else
@@ -386,10 +392,6 @@ namespace ServerAlarmLinkageAddin
             catch (Exception ep)
             {
                 al.CancelEdit();
-                // Attached again in case the save threw while it was detached; removing first keeps
-                // it from being attached twice.
-                PropertyBag.Updated -= new EventHandler<EventArgs>(UpdateView);
-                PropertyBag.Updated += new EventHandler<EventArgs>(UpdateView);
                 LoggingService.Error(ep.Message);
                 MessageService.ShowError(ep.Message);
             }
